@@ -83,7 +83,7 @@ public class GAPEventLogger : MonoBehaviour
         GAPEventLogger.Log("Game start with playerId: " + playerId);
         // A start is only accepted from the menu state; calling it mid-game logs an error and
         // sends nothing.
-        if (Session.InGameState != GAPSession.GameState.menu)
+        if (Session.InGameState != GAPSession.GameState.not_active)
         {
             Debug.LogError("Game still in progress");
             return;
@@ -98,7 +98,7 @@ public class GAPEventLogger : MonoBehaviour
     public void GameResumeFromCheckpoint(string playerId, string checkpointId)
     {
         GAPEventLogger.Log("Game resume from checkpoint: '" + checkpointId + "' with player Id: '" + playerId + "'");
-        if (Session.InGameState != GAPSession.GameState.menu)
+        if (Session.InGameState != GAPSession.GameState.not_active)
         {
             Debug.LogError("Game still in progress");
             return;
@@ -187,7 +187,7 @@ public class GAPEventLogger : MonoBehaviour
     public void SessionPaused()
     {
         GAPEventLogger.Log("Session paused");
-        if (Session.InGameState == GAPSession.GameState.menu)
+        if (Session.InGameState == GAPSession.GameState.not_active)
         {
             Debug.LogError("Session must be in_game or paused.");
             return;
@@ -202,7 +202,7 @@ public class GAPEventLogger : MonoBehaviour
     public void SessionResumed()
     {
         GAPEventLogger.Log("Session resumed");
-        if (Session.InGameState == GAPSession.GameState.menu)
+        if (Session.InGameState == GAPSession.GameState.not_active)
         {
             Debug.LogError("Session must be in_game or paused.");
             return;
@@ -239,7 +239,7 @@ public class GAPEventLogger : MonoBehaviour
     {
         GAPEventLogger.Log("Mode changed: " + mode);
 
-        if (mode == GAPGame.GameMode.unset)
+        if (mode == GAPGame.GameMode.not_set)
         {
             Debug.LogError("Unable to log ModeChange with unset mode");
             return;

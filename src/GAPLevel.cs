@@ -25,7 +25,7 @@ public class GAPLevel : MonoBehaviour
         _script = GetComponent<GAPLuaScript>();
     }
 
-    void Destroy()
+    void OnDestroy()
     {
         ActiveLevel = null;
     }

@@ -107,7 +107,7 @@ public class GAPLuaScript : MonoBehaviour
             Debug.LogError("Lua script is current already executing. Don't change script.");
         }
 
-        Closure closure = _luaEnvironment.LoadLuaFunction(script, this.transform.GetPath() + ".LuaScript");
+        Closure closure = _luaEnvironment.LoadLuaFunction(script, GAPUtils.GetPath(this.transform) + ".LuaScript");
         if (closure == null)
         {
             Debug.LogError("Unable to load lua function");

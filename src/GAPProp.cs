@@ -1,6 +1,5 @@
 using System.Collections;
 using UnityEngine;
-using Lua;
 using System.Collections.Generic;
 
 [RequireComponent(typeof(GAPLuaScript))]

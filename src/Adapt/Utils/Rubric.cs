@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Networking;
-using SimpleJSON;
 
 namespace Adapt.Utils
 {

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Adapt.Events;
-using Adapt.Reports;
 
 namespace Adapt.Utils
 {
