@@ -175,7 +175,7 @@ namespace Adapt.Utils
             {
                 BuildEventInsertQuery(e),
                 "INSERT INTO textdisplayed (event_id, textdisplayed, saidby) " +
-                "VALUES((select last_insert_rowid()), '" + e.Text.Replace("'", "''") + "', '" + e.SaidBy.Replace("'", "''") + "');"
+                "VALUES((select last_insert_rowid()), '" + Escape(e.Text) + "', '" + Escape(e.SaidBy) + "');"
             };
             sqlDB.ExecuteScript(sqlStatements);
         }
