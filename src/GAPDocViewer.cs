@@ -169,10 +169,10 @@ public class GAPDocViewer: MonoBehaviour
         // load selected scene async
         // wait for async, load time should be borderline imperceptible since it's async
         bool progress = true;
-        // The callback flag is polled because the load may finish after the yielded call returns.
+        // The callback runs only when the load fails; the yielded call returns once the load is done.
         yield return GAPScene.LoadDocScene(scene_name, () => { progress = false; });
-        while (progress)
-            yield return null;
+        if (!progress)
+            yield break;
 
         // wrap!
         GAPDoc doc = FindObjectOfType<GAPDoc>();
@@ -188,9 +188,5 @@ public class GAPDocViewer: MonoBehaviour
         // scene is loaded, now unload doc scene
         progress = true;
         yield return GAPScene.UnloadDocScene( () => { progress = false; } );
-
-        // wait
-        while (progress)
-            yield return null;
     }
 }

@@ -46,6 +46,9 @@ namespace Host
                     Console.WriteLine("> " + command);
                     try { Run(command.Trim()); }
                     catch (Exception e) { Console.WriteLine("[Host] " + e.Message); }
+                    Frame();
+                    Wait(2 * Time.frameTime);
+                    continue;
                 }
                 else if (lines.IsCompleted) Application.Quit();
                 Frame();

@@ -16,6 +16,8 @@ namespace Host
         {
             SceneManager.Register("_core", Core);
             SceneManager.Register("_menu", Menu);
+            SceneManager.Register("_game", Game);
+            LevelScenes();
             SceneManager.Register("AssessmentEngineDemo", EngineDemo);
         }
 

@@ -139,7 +139,10 @@ namespace Fungus
         }
     }
 
-    /// <summary>Types text into the Text or TextMeshProUGUI on its object a few characters a frame.</summary>
+    /// <summary>
+    /// Types text into the Text or TextMeshProUGUI on its object a few characters a frame, then waits for
+    /// input when asked; it counts as writing until then.
+    /// </summary>
     public class Writer : MonoBehaviour, IDialogInputListener
     {
         public int CharactersPerFrame = 2;
@@ -166,7 +169,6 @@ namespace Fungus
                 yield return null;
             }
             Shown = start + content;
-            IsWriting = false;
             if (waitForInput && !stopRequested)
             {
                 inputReceived = false;
@@ -174,6 +176,7 @@ namespace Fungus
                 while (!inputReceived && !stopRequested) yield return null;
                 IsWaitingForInput = false;
             }
+            IsWriting = false;
             stopRequested = false;
             onComplete?.Invoke();
         }

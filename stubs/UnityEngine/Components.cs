@@ -71,8 +71,8 @@ namespace UnityEngine
         public bool playOnAwake = true;
         float startedAt = -1f;
 
-        public bool isPlaying => startedAt >= 0 && (loop || (clip != null && Time.time - startedAt < clip.length));
-        public void Play() { startedAt = Time.time; }
+        public bool isPlaying => startedAt >= 0 && (loop || (clip != null && Time.unscaledTime - startedAt < clip.length));
+        public void Play() { startedAt = Time.unscaledTime; }
         public void Stop() { startedAt = -1f; }
     }
 

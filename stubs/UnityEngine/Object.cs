@@ -11,7 +11,8 @@ namespace UnityEngine
 {
     public class Object
     {
-        public string name;
+        string nameValue;
+        public virtual string name { get => nameValue; set => nameValue = value; }
         internal bool destroyed;
 
         public static bool operator ==(Object a, Object b)
@@ -178,7 +179,7 @@ namespace UnityEngine
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
         public string tag { get => gameObject.tag; set => gameObject.tag = value; }
-        public new string name { get => gameObject.name; set => gameObject.name = value; }
+        public override string name { get => gameObject.name; set => gameObject.name = value; }
         public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
         public Component GetComponent(Type type) { return gameObject.GetComponent(type); }
         public T[] GetComponents<T>() { return gameObject.GetComponents<T>(); }

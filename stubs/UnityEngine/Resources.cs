@@ -54,6 +54,14 @@ namespace UnityEngine
             return null;
         }
 
+        /// <summary>Every asset of that type under the folder (MoonSharp looks its scripts up this way).</summary>
+        public static Object[] LoadAll(string path, Type type)
+        {
+            string dir = Path.Combine(root, path);
+            if (!Directory.Exists(dir)) return new Object[0];
+            return Directory.GetFiles(dir).Select(f => Load(Path.Combine(path, Path.GetFileNameWithoutExtension(f)), type)).Where(a => a != null).ToArray();
+        }
+
         public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation { isDone = true }; }
     }
 
