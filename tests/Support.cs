@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
+using Microsoft.Data.Sqlite;
 using System.IO;
 using System.Net;
 using System.Net.Http;
@@ -53,6 +56,22 @@ namespace Tests
             throw new InvalidOperationException("the server stand-in did not start");
         }
 
+        /// <summary>Stores a game state as another device's sync would have.</summary>
+        public void PostState(string player, string state)
+        {
+            string body = "{\"gameStates\":[{\"playerId\":" + System.Text.Json.JsonSerializer.Serialize(player) + ",\"gameState\":"
+                + System.Text.Json.JsonSerializer.Serialize(state) + ",\"synced\":false}]}";
+            using (var client = new HttpClient())
+                client.PostAsync(Address + "api/gameState/", new StringContent(body, System.Text.Encoding.UTF8, "application/json")).Result.EnsureSuccessStatusCode();
+        }
+
+        public string DataDir()
+        {
+            string dir = Built.TempDir();
+            File.WriteAllText(Path.Combine(dir, "PlayerPrefs.txt"), "apiAddress=" + Address + "\n");
+            return dir;
+        }
+
         static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -72,6 +91,58 @@ namespace Tests
     /// <summary>Runs examples/Host as a player would: typed commands on standard input, the log read back.</summary>
     public static class Player
     {
+        public static readonly string[] NewGame = { "wait 1.2", "click Play", "click New game", "click Accept", "wait 2" };
+        public static readonly string[] Interlude = { "click Interlude", "wait 0.2", "click Stay for the evening meal", "wait 2" };
+        public static readonly string[] Dialogue = { "click Dialogue", "wait 1.5", "click DialogueContinue", "wait 2", "click Narrator", "wait 1" };
+        public static readonly string[] Menu = { "click Offer to help carry the boxes", "wait 2" };
+        public static readonly string[] Typewriter = { "click Continue", "wait 1", "click Listen to the whole story first", "wait 4" };
+        /// <summary>From the menu into the debug level and back to the menu, so the menu is built from the save.</summary>
+        public static readonly string[] BackToMenu = { "wait 1.2", "click Debug", "wait 2", "key Escape", "click Main menu", "click Leave", "wait 2" };
+
+        public static string[] Steps(params string[][] parts) { return parts.SelectMany(p => p).ToArray(); }
+
+        /// <summary>A local save as the game writes it.</summary>
+        public static string Save(string player, string scene, params string[] trueBools)
+        {
+            return "{\"playerId\":\"" + player + "\",\"scene\":\"" + scene + "\",\"version\":\"0001\",\"bool_names\":["
+                + string.Join(",", trueBools.Select(b => "\"" + b + "\"")) + "],\"bool_values\":[" + string.Join(",", trueBools.Select(b => "true")) + "]}";
+        }
+
+        public static string DataWithSave(string player, string scene, params string[] trueBools)
+        {
+            string dir = Built.TempDir();
+            File.WriteAllText(Path.Combine(dir, "currentSave.json"), Save(player, scene, trueBools));
+            return dir;
+        }
+
+        /// <summary>Rows of the game's local database, as "type|player|checkpoint".</summary>
+        public static List<string> Events(string dataDir)
+        {
+            return Query(dataDir, "SELECT type || '|' || player || '|' || checkpoint FROM events ORDER BY id");
+        }
+
+        /// <summary>The session changes logged, in order.</summary>
+        public static List<string> Sessions(string dataDir)
+        {
+            return Query(dataDir, "SELECT session FROM sessionchange ORDER BY event_id");
+        }
+
+        static List<string> Query(string dataDir, string sql)
+        {
+            var rows = new List<string>();
+            using (var c = new SqliteConnection("Data Source=" + Path.Combine(dataDir, "AssessmentEngine.db") + ";Pooling=False"))
+            {
+                c.Open();
+                using (var cmd = c.CreateCommand())
+                {
+                    cmd.CommandText = sql;
+                    using (var r = cmd.ExecuteReader())
+                        while (r.Read()) rows.Add(r.GetString(0));
+                }
+            }
+            return rows;
+        }
+
         public static string Run(string firstScene, string dataDir, params string[] commands)
         {
             var info = new ProcessStartInfo("dotnet", "\"" + Built.Dll("examples/Host", "Host") + "\" " + firstScene + " --data \"" + dataDir + "\"")

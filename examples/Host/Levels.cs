@@ -118,6 +118,7 @@ game.SetGameMode('explore')
 game.StopSwipe()
 game.SetGameMode('dialog')
 narrate('day1_narrator_door')
+game.AudioCleanupForeground()
 game.AudioCrossFadeBackground({'Audio/evening_ambience'}, 0.5, 1, true)
 game.ChangeScene('p30_00_end')
 ";
@@ -150,6 +151,7 @@ game.ChangeScene('p30_00_end')
             Register("p30_00_end", @"
 game.SetGameMode('black_screen')
 coroutine.yield(blackscreen.DoShow(0.3))
+if game.GetNamedBool('stayed_for_meal') then narrate('end_narrator_stayed') else narrate('end_narrator_left') end
 narrate('end_narrator_thanks')
 game.OpenPlayerURL(game.GetPlayerId())
 ");
@@ -164,6 +166,12 @@ game.LevelToMainMenu()
 game.SetGameMode('dialog')
 narrate('debug_intro')
 game.OpenPlayerURL(game.GetPlayerId())
+local level = nil
+for _, name in ipairs({'day1_00_begin', 'p30_00_end'}) do
+    menu.AddOption(name, true, function() level = name end)
+end
+while level == nil do coroutine.yield(nil) end
+game.ChangeScene(level)
 ");
             UnityEngine.SceneManagement.SceneManager.Register("doc_letter", () =>
             {

@@ -106,9 +106,15 @@ namespace Host
                     Input.mousePosition = new Vector3(Screen.width / 2f, Screen.height / 2f);
                     Input.scrollWheel = float.Parse(rest, CultureInfo.InvariantCulture);
                     break;
+                case "pinch":
+                    {
+                        float[] d = rest.Split(' ').Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();
+                        Pinch(d[0], d[1]);
+                        break;
+                    }
                 case "pause": EngineLoop.Broadcast("OnApplicationPause", rest == "on"); break;
                 case "show": Show(); break;
-                case "inspect": Inspect(Find(rest)); break;
+                case "inspect": Inspect(Find(rest, true)); break;
                 case "quit": Application.Quit(); break;
                 default: Console.WriteLine("[Host] unknown command: " + verb); break;
             }
@@ -126,14 +132,16 @@ namespace Host
         }
 
         /// <summary>An active object by its name, else by the text it shows (a button by its label).</summary>
-        static GameObject Find(string nameOrText)
+        static GameObject Find(string nameOrText, bool includeInactive = false)
         {
-            GameObject[] active = Active();
-            GameObject go = active.FirstOrDefault(g => g.name == nameOrText)
+            GameObject[] active = includeInactive ? EngineLoop.AllObjects.ToArray() : Active();
+            GameObject go = active.FirstOrDefault(g => g.name == nameOrText || PathOf(g.transform).EndsWith("/" + nameOrText))
                 ?? active.FirstOrDefault(g => Shown(g) == nameOrText);
-            if (go == null) throw new ArgumentException("no active object named or showing '" + nameOrText + "'");
+            if (go == null) throw new ArgumentException("no " + (includeInactive ? "" : "active ") + "object named or showing '" + nameOrText + "'");
             return go;
         }
+
+        static string PathOf(Transform t) { return t.parent == null ? "/" + t.name : PathOf(t.parent) + "/" + t.name; }
 
         static void Click(GameObject go)
         {
@@ -175,6 +183,24 @@ namespace Host
             Input.mouseHeld[0] = false;
         }
 
+        /// <summary>Two fingers on the screen's centre, spread from one distance apart to another.</summary>
+        static void Pinch(float from, float to)
+        {
+            const int steps = 20;
+            for (int i = 0; i <= steps; i++)
+            {
+                float half = (from + (to - from) * i / steps) / 2f;
+                TouchPhase phase = i == 0 ? TouchPhase.Began : TouchPhase.Moved;
+                Input.touches = new[]
+                {
+                    new Touch { fingerId = 0, phase = phase, position = new Vector2(Screen.width / 2f - half, Screen.height / 2f) },
+                    new Touch { fingerId = 1, phase = phase, position = new Vector2(Screen.width / 2f + half, Screen.height / 2f) },
+                };
+                Frame();
+            }
+            Input.touches = new Touch[0];
+        }
+
         static void Show()
         {
             foreach (GameObject go in Active())
@@ -193,7 +219,8 @@ namespace Host
         static void Inspect(GameObject go)
         {
             Transform t = go.transform;
-            Console.WriteLine("[inspect] " + go.name + " scene=" + go.scene.name + " active=" + go.activeSelf + " position=" + t.position + " localPosition=" + t.localPosition + " localScale=" + t.localScale);
+            Console.WriteLine("[inspect] " + go.name + " scene=" + go.scene.name + " active=" + go.activeSelf + " position=" + t.position + " localPosition=" + t.localPosition + " localScale=" + t.localScale
+                + (t is RectTransform r ? " anchoredPosition=" + r.anchoredPosition + " sizeDelta=" + r.sizeDelta : ""));
             foreach (Component c in go.GetComponents<Component>().Skip(1))
             {
                 Console.WriteLine("  " + c.GetType().Name);
