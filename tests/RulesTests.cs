@@ -212,6 +212,15 @@ namespace Tests
         }
 
         [Fact]
+        public void ALevelThatIsDestroyedIsNoLongerTheActiveLevel()
+        {
+            GAPLevel level = new GameObject("Level").AddComponent<GAPLevel>();
+            GAPLevel.ActiveLevel = level;
+            UnityEngine.Object.DestroyImmediate(level.gameObject);
+            Assert.Null(GAPLevel.ActiveLevel);
+        }
+
+        [Fact]
         public void EventLoggerGatesEventsByTheSessionState()
         {
             GAPEventLogger logger = GAPEventLogger.Instance;

@@ -14,6 +14,7 @@ namespace Tests
         }
 
         static readonly string[] ToExplore = Player.Steps(Player.NewGame, Player.Interlude, Player.Dialogue, Player.Menu, Player.Typewriter);
+        static readonly string[] ReadLetter = { "click Letter", "wait 3", "click Put the letter down", "wait 3" };
 
         [Fact]
         public void StagePlacesActorsOnMarksWithOverridesSpotlightAndNameLabel()
@@ -55,8 +56,17 @@ namespace Tests
         public void ExploreModeSwipesTheCameraWithinItsLimitsAndRunsPropScripts()
         {
             string output = Player.Run("_menu", Built.TempDir(), Player.Steps(ToExplore,
-                new[] { "inspect SwipeHint", "drag 1500 500", "wait 3", "inspect GameCamera", "inspect Hills", "inspect SwipeHint", "drag 300 1700", "wait 3", "inspect GameCamera",
-                    "click Door", "wait 1", "show" }));
+                new[] { "inspect Window", "inspect SwipeHint", "click Door", "wait 1", "drag 1500 500", "wait 3", "inspect GameCamera", "inspect Hills", "inspect SwipeHint",
+                    "drag 300 1700", "wait 3", "inspect GameCamera" }, ReadLetter, new[] { "click Letter", "wait 1", "click Door", "wait 1", "show" }));
+
+            string window = Inspected(output, "Window");
+            Assert.Contains("position=(-1.00, 3.50, 0.00)", window);
+            Assert.Contains("flipX = True", window);
+            Assert.Contains("color = RGBA(1.000, 1.000, 1.000, 1.000)", window);
+            int door = output.IndexOf("> click Door"), letterAgain = output.LastIndexOf("> click Letter"), doorAgain = output.LastIndexOf("> click Door");
+            Assert.DoesNotContain("Lua Focus [Start]", output.Substring(door, output.IndexOf("> drag") - door));
+            Assert.DoesNotContain("Lua Focus [Start]", output.Substring(letterAgain, doorAgain - letterAgain));
+            Assert.Contains("Lua Focus [Start]", output.Substring(doorAgain));
 
             Assert.Contains("[inspect] SwipeHint scene=_game active=True", output);
             Assert.Contains("position=(20.00,", Inspected(output, "GameCamera"));
@@ -65,7 +75,6 @@ namespace Tests
             Assert.Contains("[inspect] SwipeHint scene=_game active=False", output);
             Assert.Contains("position=(-20.00,", Inspected(output, "GameCamera", 1));
             Assert.Contains("[GAP]In scene: day1_00_begin Player panned to x coordinate: -20", output);
-            Assert.Contains("Lua Focus [Start]: ", output.Substring(output.IndexOf("> click Door")));
             Assert.Contains("[text] NarratorText: You knock on the door and go home for the night.", output);
         }
 
@@ -97,7 +106,7 @@ namespace Tests
         public void AudioPlaysCrossFadesAndCleansUpTracks()
         {
             string output = Player.Run("_menu", Built.TempDir(), Player.Steps(Player.NewGame, new[] { "inspect BackgroundTrack" }, Player.Interlude, Player.Dialogue,
-                Player.Menu, Player.Typewriter, new[] { "inspect ForegroundTrack", "click Door", "wait 1.5", "click Narrator", "wait 0.5", "inspect BackgroundTrack", "inspect ForegroundTrack", "wait 1.5", "inspect BackgroundTrack" }));
+                Player.Menu, Player.Typewriter, new[] { "inspect ForegroundTrack" }, ReadLetter, new[] { "click Door", "wait 1.5", "click Narrator", "wait 0.5", "inspect BackgroundTrack", "inspect ForegroundTrack", "wait 1.5", "inspect BackgroundTrack" }));
 
             string playing = Inspected(output, "BackgroundTrack");
             Assert.Contains("clip = street_ambience (AudioClip)", playing);

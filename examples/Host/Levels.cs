@@ -95,9 +95,17 @@ stage.FadeExit('Front', 'Maria', 0.5)
 game.FadeoutDialogueOrNarrator()
 game.AudioPlayForeground({'Audio/door_knock'}, 1, 0, false)
 coroutine.yield(game.DoChangeLocation('Street', 12, 0.5))
+coroutine.yield(game.DoPanToPropXCamera('Door', 1, 14, 0.5))
+coroutine.yield(game.DoPanCamera(-3, 0, 16, 0.5))
 coroutine.yield(game.DoResetCamera(0.5, false))
 game.SpriteShow('Window', 0.3)
+game.SpritePosition('Window', -2, 3, 0)
+game.SpriteOffset('Window', 1, 0.5, 0.3)
+game.SpriteFlip('Window')
 game.PropShow('Letter', 0.3)
+game.PropPosition('Letter', -6, -1, 0.3)
+game.PropOffset('Door', 0, 1, 0.3)
+game.PropActive('Door', false)
 game.SetGameMode('explore')
 game.StartSwipe()
 game.SwipeHintNow(false)
@@ -111,12 +119,16 @@ local done = false
 menu.AddOption(gap_strings.day1_letter_close, true, function() done = true end)
 while not done do coroutine.yield(nil) end
 coroutine.yield(docviewer.DoHideClearAndDisable())
+game.PropActive('Letter', false)
+game.PropHide('Letter', 0.3)
+game.PropActive('Door', true)
 game.SetGameMode('explore')
 ";
 
         const string DoorScript = @"
 game.StopSwipe()
 game.SetGameMode('dialog')
+game.SpriteHide('Window', 0.3)
 narrate('day1_narrator_door')
 game.AudioCleanupForeground()
 game.AudioCrossFadeBackground({'Audio/evening_ambience'}, 0.5, 1, true)
@@ -128,7 +140,9 @@ game.ChangeScene('p30_00_end')
             Level(FirstLevel);
             Prop("Letter", new Vector3(-6, 0, 0), LetterScript);
             Prop("Door", new Vector3(8, 0, 0), DoorScript);
-            Add<GAPSprite>(Obj("Window")).Visible = false;
+            GAPSprite window = Add<GAPSprite>(Obj("Window"));
+            window.Visible = false;
+            window.GetComponent<SpriteRenderer>().sprite = Art("window");
             Obj("Street").AddComponent<GAPLocation>().transform.position = new Vector3(20, 2, 0);
             GAPParallaxSystem parallax = Add<GAPParallaxSystem>(Obj("Parallax"));
             parallax.LeftLimit = Add<Fungus.View>(Obj("LeftLimit", parallax.transform));
@@ -157,8 +171,10 @@ game.OpenPlayerURL(game.GetPlayerId())
 ");
             Register("_practice", @"
 game.SetGameMode('dialog')
+game.AudioPlayBackground({'Audio/street_ambience'}, 0.6, 0.5, true)
 narrate('practice_intro')
 choose({'day1_menu_help', 'day1_menu_ignore'})
+game.AudioStopBackground(0.5)
 narrate('practice_done')
 game.LevelToMainMenu()
 ");
