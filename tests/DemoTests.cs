@@ -76,5 +76,22 @@ namespace Tests
             lock (fx.Log) Assert.Contains("Error: Failed to find story node for id: 'no_such_node'", fx.Log);
             EngineFixture.Pump(() => DemoController.instance.dialogueOptionsList.transform.childCount == 0);
         }
+
+        [Fact]
+        public void UnknownChoiceKeyLogsAnErrorAndShowsAnEmptyOption()
+        {
+            if (DemoController.instance == null) SceneManager.LoadNow("AssessmentEngineDemo");
+            EngineFixture.Pump(() => DemoController.instance.playerId != null);
+            var field = typeof(DemoController).GetField("storyNodes", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            var nodes = ((DemoController.StoryNode[])field.GetValue(DemoController.instance)).ToList();
+            nodes.Add(new DemoController.StoryNode { id = "odd", type = "choice", promt = "Odd", options = new[] { "no_such_choice" } });
+            field.SetValue(DemoController.instance, nodes.ToArray());
+
+            DemoController.instance.MoveToStoryNode("odd");
+
+            lock (fx.Log) Assert.Contains("Error: Failed to find choice for key: 'no_such_choice'", fx.Log);
+            Text label = DemoController.instance.dialogueOptionsList.GetComponentsInChildren<Text>().Last();
+            Assert.True(string.IsNullOrEmpty(label.text));
+        }
     }
 }

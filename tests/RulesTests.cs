@@ -203,6 +203,10 @@ namespace Tests
             GAPSave.SaveToCurrent("p", "_core", new Dictionary<string, bool>());
             Assert.True(Logged("Error: Can't save, no GAP levels found"));
             Assert.False(File.Exists(save));
+            failed = false;
+            Run(GAPScene.LoadLevelScene("day1_00_begin", () => failed = true));
+            Assert.True(failed);
+            Assert.True(Logged("Error: Unload the previous level scene first please!"));
 
             GAPScene.ForceMenuScene();
             failed = false;
