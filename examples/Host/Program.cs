@@ -149,7 +149,7 @@ namespace Host
             Vector3 pos = go.transform is RectTransform || cam == null
                 ? new Vector3(Screen.width / 2f, Screen.height / 2f)
                 : cam.WorldToScreenPoint(go.transform.position);
-            var data = new PointerEventData { position = pos, pressPosition = pos, pressEventCamera = cam, pointerPress = go };
+            var data = new PointerEventData { position = pos, pressEventCamera = cam };
             Send<IPointerDownHandler>(go, h => h.OnPointerDown(data));
             Send<IPointerUpHandler>(go, h => h.OnPointerUp(data));
             Send<IPointerClickHandler>(go, h => h.OnPointerClick(data));

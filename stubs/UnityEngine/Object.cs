@@ -87,7 +87,6 @@ namespace UnityEngine
         internal bool activeSelfValue = true;
         internal Scene sceneValue;
         public Transform transform { get; internal set; }
-        public string tag = "Untagged";
         public GameObject gameObject => this;
 
         public GameObject() : this("New Game Object") { }
@@ -157,36 +156,18 @@ namespace UnityEngine
             found.AddRange(go.GetComponents<T>());
             foreach (Transform child in go.transform.children.ToArray()) Collect(child.gameObject, found, includeInactive);
         }
-        public T GetComponentInParent<T>()
-        {
-            for (Transform t = transform; t != null; t = t.parent)
-            {
-                T c = t.gameObject.GetComponent<T>();
-                if (c != null) return c;
-            }
-            return default(T);
-        }
-        public bool CompareTag(string t) { return tag == t; }
-
-        public static GameObject Find(string name)
-        {
-            return EngineLoop.gameObjects.FirstOrDefault(g => !g.destroyed && g.activeInHierarchy && g.name == name);
-        }
     }
 
     public class Component : Object
     {
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
-        public string tag { get => gameObject.tag; set => gameObject.tag = value; }
         public override string name { get => gameObject.name; set => gameObject.name = value; }
         public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
         public Component GetComponent(Type type) { return gameObject.GetComponent(type); }
         public T[] GetComponents<T>() { return gameObject.GetComponents<T>(); }
         public T GetComponentInChildren<T>(bool includeInactive = false) { return gameObject.GetComponentInChildren<T>(includeInactive); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return gameObject.GetComponentsInChildren<T>(includeInactive); }
-        public T GetComponentInParent<T>() { return gameObject.GetComponentInParent<T>(); }
-        public bool CompareTag(string t) { return gameObject.CompareTag(t); }
         public override string ToString() { return gameObject?.name + " (" + GetType().Name + ")"; }
     }
 
@@ -224,7 +205,6 @@ namespace UnityEngine
             return c;
         }
 
-        public void StopCoroutine(Coroutine routine) { routine?.Stop(); }
         public void StopAllCoroutines() { foreach (var c in coroutines.ToArray()) c.Stop(); }
         public static void print(object message) { Debug.Log(message); }
     }

@@ -90,8 +90,6 @@ namespace UnityEngine
             Directory.CreateDirectory(Application.persistentDataPath);
             File.WriteAllLines(FilePath, prefs.Select(p => p.Key + "=" + p.Value));
         }
-        public static bool HasKey(string key) { return Read().ContainsKey(key); }
-        public static void Save() { }
     }
 
     public static class Application

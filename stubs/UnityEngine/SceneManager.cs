@@ -34,7 +34,6 @@ namespace UnityEngine.SceneManagement
 
         public static int sceneCountInBuildSettings => builders.Count;
         internal static string PathAt(int index) { return "Assets/Scenes/" + builders[index].Key + ".unity"; }
-        public static int sceneCount => loaded.Count;
 
         public static Scene GetSceneByName(string name)
         {

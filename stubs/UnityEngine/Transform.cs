@@ -39,9 +39,7 @@ namespace UnityEngine
             parentValue.children.Remove(this);
             parentValue.children.Insert(Mathf.Clamp(index, 0, parentValue.children.Count), this);
         }
-        public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
 
-        public Vector3 lossyScale => parentValue == null ? localScale : Vector3.Scale(parentValue.lossyScale, localScale);
         public Vector3 position
         {
             get => parentValue == null ? localPosition : parentValue.TransformPoint(localPosition);
@@ -75,8 +73,6 @@ namespace UnityEngine
         public Vector2 sizeDelta = new Vector2(100, 100);
         public Vector2 anchoredPosition = Vector2.zero;
         public Vector2 pivot = new Vector2(0.5f, 0.5f);
-        public Vector2 anchorMin = new Vector2(0.5f, 0.5f);
-        public Vector2 anchorMax = new Vector2(0.5f, 0.5f);
 
         public Rect rect => new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y);
 
@@ -104,7 +100,7 @@ namespace UnityEngine
 
         internal void CopyFrom(RectTransform r)
         {
-            sizeDelta = r.sizeDelta; anchoredPosition = r.anchoredPosition; pivot = r.pivot; anchorMin = r.anchorMin; anchorMax = r.anchorMax;
+            sizeDelta = r.sizeDelta; anchoredPosition = r.anchoredPosition; pivot = r.pivot;
         }
     }
 }

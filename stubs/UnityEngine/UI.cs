@@ -52,7 +52,6 @@ namespace UnityEngine.EventSystems
 
     public class EventSystem : UIBehaviour
     {
-        public static EventSystem current => FindObjectOfType<EventSystem>();
     }
 
     public class BaseEventData { }
@@ -60,9 +59,7 @@ namespace UnityEngine.EventSystems
     public class PointerEventData : BaseEventData
     {
         public Vector2 position;
-        public Vector2 pressPosition;
         public Camera pressEventCamera;
-        public GameObject pointerPress;
     }
 
     public interface IEventSystemHandler { }
@@ -88,22 +85,17 @@ namespace UnityEngine.UI
     public class Text : MaskableGraphic
     {
         public string text = string.Empty;
-        public bool supportRichText = true;
     }
 
     public class Image : MaskableGraphic
     {
         public Sprite sprite;
-        public float fillAmount = 1f;
     }
-
-    public class RawImage : MaskableGraphic { }
 
     public class Selectable : UIBehaviour
     {
         public bool interactable = true;
         public bool IsInteractable() { return interactable && isActiveAndEnabled; }
-        public virtual void Select() { }
     }
 
     public class Button : Selectable, IPointerClickHandler
@@ -150,9 +142,6 @@ namespace UnityEngine.UI
     public class ScrollRect : UIBehaviour
     {
         public RectTransform content;
-        public bool horizontal = true;
-        public bool vertical = true;
-        public Vector2 normalizedPosition;
 
         protected virtual void SetContentAnchoredPosition(Vector2 position)
         {
@@ -161,7 +150,6 @@ namespace UnityEngine.UI
     }
 
     public class GraphicRaycaster : UIBehaviour { }
-    public class CanvasScaler : UIBehaviour { }
 }
 
 namespace UnityEngine
