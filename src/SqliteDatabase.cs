@@ -29,7 +29,7 @@ public class SqliteDatabase
 
     public void ExecuteNonQuery(string query)
     {
-        Run(query, command => command.ExecuteNonQuery());
+        Run(query, command => { command.ExecuteNonQuery(); });
     }
 
     /// <summary>
@@ -58,7 +58,6 @@ public class SqliteDatabase
                     table.AddRow(values);
                 }
             }
-            return 0;
         });
         return table;
     }
@@ -82,7 +81,7 @@ public class SqliteDatabase
         }
     }
 
-    private void Run(string query, Func<SqliteCommand, int> execute)
+    private void Run(string query, Action<SqliteCommand> execute)
     {
         try
         {

@@ -238,7 +238,7 @@ namespace UnityEngine
                 map[c] = cc;
             }
             foreach (Transform child in source.transform.children.ToArray())
-                CopyTree(child.gameObject, copy.transform, map).activeSelfValue = child.gameObject.activeSelfValue;
+                CopyTree(child.gameObject, copy.transform, map);
             copy.activeSelfValue = source.activeSelfValue;
             foreach (Component cc in copy.components.Skip(1)) EngineLoop.Register(cc);
             return copy;
