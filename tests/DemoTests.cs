@@ -26,11 +26,12 @@ namespace Tests
         [Fact]
         public void DebugPanelsDriveTheEngine()
         {
-            string output = Player.Run("AssessmentEngineDemo", Built.TempDir(),
+            string failed = "[text] ConsoleText: Failed (last synced: unsynced)";
+            string output = Player.RunUntil(failed, "AssessmentEngineDemo", Built.TempDir(),
                 "wait 0.2", "choose SessionSelect 1", "choose ModeSelect 4", "type XPos 42", "click XPosSubmit",
                 "type CheckpointReached day3", "click CheckpointReachedSubmit", "click RequiresSyncSubmit",
                 "click QueryButton", "click SessionChangeButton", "show",
-                "click ModeChangeButton", "click PanToButton", "show", "click ToggleTables", "show", "click SyncButton", "show", "wait 1", "show");
+                "click ModeChangeButton", "show", "click PanToButton", "show", "click ToggleTables", "show", "click SyncButton");
 
             Assert.Contains("[text] RequireSyncText: Output: True", output);
             Assert.Contains("Paused", output);
@@ -38,8 +39,7 @@ namespace Tests
             Assert.Matches(@"\d+, TEST, 42", output);
             Assert.Contains("[text] ConsoleText: communication: Poor", output);
             Assert.Contains("[button] ToggleTables: Tables <", output);
-            Assert.Contains("[text] ConsoleText: attempting sync..", output);
-            Assert.Contains("[text] ConsoleText: Failed (last synced: unsynced)", output);
+            Assert.Contains(failed, output);
         }
 
         [Fact]

@@ -145,6 +145,13 @@ namespace Tests
 
         public static string Run(string firstScene, string dataDir, params string[] commands)
         {
+            return RunUntil(null, firstScene, dataDir, commands);
+        }
+
+        /// <summary>As Run; then, before quitting, shows the screen again until the output holds the awaited text
+        /// (a reply from the network), for a minute at most.</summary>
+        public static string RunUntil(string awaited, string firstScene, string dataDir, params string[] commands)
+        {
             var info = new ProcessStartInfo("dotnet", "\"" + Built.Dll("examples/Host", "Host") + "\" " + firstScene + " --data \"" + dataDir + "\"")
             {
                 RedirectStandardInput = true,
@@ -159,6 +166,12 @@ namespace Tests
                 p.BeginOutputReadLine();
                 p.BeginErrorReadLine();
                 foreach (string c in commands) p.StandardInput.WriteLine(c);
+                for (int i = 0; awaited != null && i < 300; i++)
+                {
+                    lock (output) if (output.ToString().Contains(awaited)) break;
+                    p.StandardInput.WriteLine("show");
+                    Thread.Sleep(200);
+                }
                 p.StandardInput.WriteLine("quit");
                 if (!p.WaitForExit(120000)) { p.Kill(true); throw new TimeoutException(output.ToString()); }
                 p.WaitForExit();
