@@ -249,10 +249,11 @@ public class GAPActor : MonoBehaviour
             yield break;
         }
 
-        GAPDialogue.Instance.ActorWantsDialogToCheckLabelPosition(CharacterInfo);
         transform.localPosition = _moveEnd;
         SetSortingOrder(_moveEndSortingOrder);
         MoveActive = false;
+
+        GAPDialogue.Instance.ActorWantsDialogToCheckLabelPosition(CharacterInfo);
     }
 
     public void Scale(float target, float duration)

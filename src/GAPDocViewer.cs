@@ -122,7 +122,7 @@ public class GAPDocViewer: MonoBehaviour
     private void ResetContentTransform()
     {
         Content.pivot = new Vector2(0.5f, 1f);
-        Content.localScale = Vector2.one;
+        Content.localScale = Vector3.one;
         Content.anchoredPosition = Vector2.zero;
     }
 

@@ -60,6 +60,8 @@ public class GAPInterlude : MonoBehaviour, Fungus.IDialogInputListener
 
 	public void Show()
 	{
+		if (!gameObject.activeSelf)
+			gameObject.SetActive(true);
 		StartCoroutine(DoShow(fadeDuration));
 	}
 
@@ -111,7 +113,7 @@ public class GAPInterlude : MonoBehaviour, Fungus.IDialogInputListener
 			}
 			TwineCanvasGroup.alpha=0;
 			state=InterludeState.Off;
-			// The panel ends inactive, so Show and Option reactivate it before they use it.
+			// The panel ends inactive, so Show, Msg and Option reactivate it before they use it.
 			gameObject.SetActive(false);
 		}
 		else
@@ -123,8 +125,11 @@ public class GAPInterlude : MonoBehaviour, Fungus.IDialogInputListener
 	public void Clear()
     {
 		// This also stops any Show or Hide fade that is still running, along with the message and
-		// option fades.
+		// option fades; a stopped Show or Hide jumps to its end.
 		StopAllCoroutines();
+		if(state==InterludeState.FadeIn) { TwineCanvasGroup.alpha=1.0f; state=InterludeState.Visible; }
+		if(state==InterludeState.FadeOut) { TwineCanvasGroup.alpha=0; state=InterludeState.Off; gameObject.SetActive(false); }
+		StartNewOptionGroup();
 
         foreach (var c in cachedButtons)
         {
@@ -162,6 +167,8 @@ public class GAPInterlude : MonoBehaviour, Fungus.IDialogInputListener
     /// </summary>
     public void Msg(string text, float fadeTime)
     {
+        if (!gameObject.activeSelf)
+            gameObject.SetActive(true);
         StartCoroutine(DoMsg(text, delaySoFar, fadeTime));
         delaySoFar += DelayBetweenMessages;
     }
@@ -227,7 +234,7 @@ public class GAPInterlude : MonoBehaviour, Fungus.IDialogInputListener
 		}
 
 		// Counts options in the current group. The first has no dash and each later one gets a
-		// dash before it. Only StartNewOptionGroup resets the count.
+		// dash before it. Only StartNewOptionGroup (also called by Clear) resets the count.
 		currentOptionIndex++;
 
 		//Create a dash if it's not the first option in the group

@@ -105,6 +105,7 @@ public class GAPLuaScript : MonoBehaviour
         if (_executing)
         {
             Debug.LogError("Lua script is current already executing. Don't change script.");
+            return;
         }
 
         Closure closure = _luaEnvironment.LoadLuaFunction(script, GAPUtils.GetPath(this.transform) + ".LuaScript");

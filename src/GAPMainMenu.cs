@@ -110,9 +110,9 @@ public class GAPMainMenu : MonoBehaviour
 				PlayerIdText.text = "\"" + save.playerId + "\"";
 			}
 
-			// save is only null-checked for the player id text; a null save throws here.
-			if(save.bool_names.Contains("Adam")){ bool_Maria = false; }
-			if(save.scene.Equals(lastScene) && !PracticeButton.activeInHierarchy) { PracticeButton.SetActive(true); buttonCount++; }
+			// A save that can't be read leaves the portrait and the Practice button as they are.
+			if(save != null && save.bool_names.Contains("Adam")){ bool_Maria = false; }
+			if(save != null && save.scene.Equals(lastScene) && !PracticeButton.activeInHierarchy) { PracticeButton.SetActive(true); buttonCount++; }
 			// Resume replaces Play, so Play's count is removed. With Resume, Practice and Quit the
 			// count reaches 3 or more and the small logo is used.
 			if(PlayButton.activeInHierarchy) { PlayButton.SetActive(false); buttonCount--; }
@@ -441,6 +441,7 @@ public class GAPMainMenu : MonoBehaviour
 			return;
 		}
 
+		if(save == null) { Debug.LogError("Unable to read the save file"); return; }
 		if(save.playerId == null) { Debug.LogWarning("save.playerId was null"); }
 
 		GAPSession session = GAPSession.Instance;

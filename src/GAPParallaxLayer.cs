@@ -19,6 +19,9 @@ public class GAPParallaxLayer : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
+        if (GAPParallaxSource == null)
+            return;
+
         // The layer sits at the camera offset times Speed on each enabled axis. With Speed 0.5 and
         // an offset of 10 on x, local x is 5. A disabled axis stays at 0.
         var offset = GAPParallaxSource.LastOffset;

@@ -21,7 +21,7 @@ public class GAPSprite : MonoBehaviour
         Color start_c = s.color;
         // A zero or negative duration skips the loop and the colour is set straight away; when the
         // duration is positive, t / duration stays within 0..1 inside the loop.
-        for (float t = 0; t <= duration; t += Time.deltaTime)
+        for (float t = 0; t < duration; t += Time.deltaTime)
         {
             s.color = Color.Lerp(start_c, c, t / duration);
             yield return null;

@@ -659,6 +659,8 @@ public class GAPStage : MonoBehaviour
         // scale and alpha reset below.
         if (stage.Actors.ContainsKey(actorName)) {
             actor = stage.Actors[actorName];
+            // keeps an actor whose exit is still running on the stage
+            actor.CancelExit = true;
         } else {
             // do this so we don't flick back to the next position in case the scale and move are done asynchronously
             Vector3 pos = stage.GetPositionFromActiveMarks(targetMark);

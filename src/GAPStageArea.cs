@@ -230,7 +230,7 @@ public class GAPStageArea : MonoBehaviour
 
         // The outline sprite is found by the naming rule "<portrait sprite name>_outline"; if none
         // is found the outline renderer stays empty.
-        var outlineSprite = characterInfo.GetOutline(renderer.sprite.name + "_outline");
+        var outlineSprite = renderer.sprite == null ? null : characterInfo.GetOutline(renderer.sprite.name + "_outline");
         if(outlineSprite)
         {
             outlineRenderer.sprite = outlineSprite;

@@ -59,7 +59,7 @@ public class GAPTypewriter : MonoBehaviour
         while(t < duration)
         {
             t += Time.deltaTime;
-            float p = Mathf.Clamp01(t / duration);
+            float p = Mathf.Lerp(startAlpha, 1f, t / duration);
             TypewriterCanvasGroup.alpha = p;
             yield return null;
         }
@@ -75,7 +75,7 @@ public class GAPTypewriter : MonoBehaviour
         while(t < duration)
         {
             t += Time.deltaTime;
-            float p = Mathf.Clamp01((duration - t) / duration);
+            float p = Mathf.Lerp(startAlpha, 0f, t / duration);
             TypewriterCanvasGroup.alpha = p;
             yield return null;
         }
@@ -105,6 +105,8 @@ public class GAPTypewriter : MonoBehaviour
             Destroy(trans.gameObject);
         }
 
+        // The option groups went with the children, so the next option starts a new row.
+        StartNewOptionGroup();
         finishImmediately = false;
     }
 

@@ -140,6 +140,12 @@ namespace Tests
             Assert.False(rule.gender_awareness_is_scored);
             Assert.Equal(0f, rule.gender_awareness_score_effect);
             Assert.Equal(2.5f, rule.culture_awareness_score_effect);
+
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try { Rubric.BuildRuleTable(Rubric.SplitCsvGrid("h\ns,comma_culture,Text,null,null,2.5\n")); }
+            finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+            Assert.Equal(2.5f, Rubric.ruleTable["comma_culture"].culture_awareness_score_effect);
         }
 
         [Fact]
@@ -147,6 +153,7 @@ namespace Tests
         {
             fx.Engine.GameStart("p22");
             fx.Engine.LogEvent(new TextDisplayed("line", "Adam"));
+            fx.Engine.LogEvent(new TextDisplayed("C:\\letters\tsaved\r\n", "Adam"));
             fx.Engine.CheckpointReached("day2");
             fx.Engine.LogEvent(new TextDisplayed("later", "Adam"));
             Assert.True(fx.Engine.RequiresSync());
@@ -218,6 +225,20 @@ namespace Tests
             Assert.True(fx.Engine.RequiresSave());
             Assert.True(fx.Engine.RequiresSave("p_later"));
             bool? synced = null;
+            string refusing = "http://127.0.0.1:" + Server.FreePort() + "/";
+            using (new Answering(refusing, "{\"success\":false}"))
+            {
+                fx.Engine.ApiAddress = refusing;
+                try
+                {
+                    fx.Engine.SyncGameStates(s => synced = s);
+                    EngineFixture.Pump(() => synced != null);
+                }
+                finally { fx.Engine.ApiAddress = fx.Server.Address; }
+            }
+            Assert.False(synced);
+            Assert.True(fx.Engine.RequiresSave("p_later"));
+            synced = null;
             fx.Engine.SyncGameStates(s => synced = s);
             EngineFixture.Pump(() => synced != null);
             Assert.True(synced);
@@ -279,6 +300,15 @@ namespace Tests
                 EngineFixture.Pump(() => { lock (fx.Log) return fx.Log.Skip(before).Any(l => l.Contains("communicationScore")); });
                 lock (fx.Log) Assert.DoesNotContain(fx.Log.Skip(before), l => l.StartsWith("Error"));
                 UnityEngine.Object.Destroy(go);
+            }
+
+            using (var server = new Answering("http://127.0.0.1:5000/", "{\"communicationScore\":1}"))
+            {
+                WWWRequest request = new GameObject("WWWRequest").AddComponent<WWWRequest>();
+                request.SubmitPlayerDecision(new DemoController.StoryNode { id = "Greeting" }, 1);
+                EngineFixture.Pump(() => { lock (server.Bodies) return server.Bodies.Count > 0; });
+                Assert.Contains("\"nodeId\":\"Greeting\"", server.Bodies[0]);
+                UnityEngine.Object.Destroy(request.gameObject);
             }
         }
     }

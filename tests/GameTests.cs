@@ -17,6 +17,13 @@ namespace Tests
             Assert.Contains("[text] TrialPeriodExpiredText: The trial period has expired.", output);
             Assert.Contains("alpha = 1", output);
             Assert.Contains("[inspect] MariaImage scene=_menu active=True", output);
+
+            string unreadable = Built.TempDir();
+            File.WriteAllText(Path.Combine(unreadable, "currentSave.json"), "");
+            output = Player.Run("_menu", unreadable, Player.Steps(Player.BackToMenu, new[] { "show", "inspect LogoLarge", "click Resume" }));
+            Assert.Contains("[button] ResumeButton: Resume", output);
+            Assert.Contains("[inspect] LogoLarge scene=_menu active=False", output);
+            Assert.DoesNotContain("NullReferenceException", output);
         }
 
         [Fact]

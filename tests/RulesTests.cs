@@ -215,6 +215,75 @@ namespace Tests
             Assert.True(Logged("Error: Unload the menu scene first please!"));
         }
 
+        /// <summary>Runs the body with the host's _game scene loaded and started, and unloads it after.</summary>
+        static void InGameScene(Action body)
+        {
+            UnityEngine.SceneManagement.SceneManager.LoadNow("_game");
+            try
+            {
+                EngineLoop.Frame();
+                body();
+            }
+            finally
+            {
+                UnityEngine.SceneManagement.SceneManager.UnloadSceneAsync("_game");
+                EngineFixture.Pump(() => !UnityEngine.SceneManagement.SceneManager.GetSceneByName("_game").IsValid());
+            }
+        }
+
+        [Fact]
+        public void InterludeShowsAgainAfterAHideAndClearEndsAFadeThatIsStillRunning()
+        {
+            InGameScene(() =>
+            {
+                GAPInterlude interlude = UnityEngine.Object.FindObjectOfType<GAPInterlude>();
+                CanvasGroup group = interlude.TwineCanvasGroup;
+                Action shown = () => { EngineFixture.Pump(() => group.alpha == 1f); EngineLoop.Frame(); };
+                interlude.Show();
+                shown();
+                interlude.Hide();
+                EngineFixture.Pump(() => !interlude.gameObject.activeSelf);
+                interlude.Show();
+                shown();
+
+                interlude.Hide();
+                interlude.Clear();
+                Assert.False(interlude.gameObject.activeSelf);
+                interlude.Show();
+                interlude.Clear();
+                Assert.Equal(1f, group.alpha);
+                interlude.Hide();
+                EngineFixture.Pump(() => !interlude.gameObject.activeSelf);
+            });
+        }
+
+        [Fact]
+        public void StageKeepsAnActorEnteredAgainDuringItsExitAndMakesOneWhosePortraitHasNoSprite()
+        {
+            InGameScene(() =>
+            {
+                GAPStage stage = GAPStage.Instance;
+                stage.Init();
+                GAPStageArea front = stage.GetComponentsInChildren<GAPStageArea>().First(a => a.name == "Front");
+                stage.Target("Front", "Maria", "Left");
+                stage.TargetOffset("Front", "Maria", 0);
+                stage.Enter("Front", "Maria");
+                GAPActor maria = front.Actors["Maria"];
+                stage.TargetOffset("Front", "Maria", 12);
+                stage.MoveExit("Front", "Maria", 0.2f);
+                stage.Enter("Front", "Maria");
+                EngineFixture.Pump(() => !maria.MoveActive);
+                EngineLoop.Frame();
+                Assert.True(front.Actors.ContainsKey("Maria"));
+
+                UnityEngine.Object.FindObjectsOfType<Character>().First(c => c.name == "Adam").Portraits[0] = null;
+                stage.Target("Front", "Adam", "Right");
+                stage.TargetOffset("Front", "Adam", 0);
+                stage.Enter("Front", "Adam");
+                Assert.True(front.Actors.ContainsKey("Adam"));
+            });
+        }
+
         [Fact]
         public void ALevelThatIsDestroyedIsNoLongerTheActiveLevel()
         {

@@ -72,7 +72,7 @@ namespace Tests
             return dir;
         }
 
-        static int FreePort()
+        public static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -84,8 +84,40 @@ namespace Tests
         public void Dispose()
         {
             try { process.Kill(true); } catch (InvalidOperationException) { }
+            process.WaitForExit();
             process.Dispose();
         }
+    }
+
+    /// <summary>A server that gives every request the same JSON answer and keeps the bodies it was sent.</summary>
+    public sealed class Answering : IDisposable
+    {
+        readonly HttpListener listener = new HttpListener();
+        public readonly List<string> Bodies = new List<string>();
+
+        public Answering(string address, string json)
+        {
+            listener.Prefixes.Add(address);
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        HttpListenerContext context = listener.GetContext();
+                        using (var reader = new StreamReader(context.Request.InputStream)) lock (Bodies) Bodies.Add(reader.ReadToEnd());
+                        byte[] body = System.Text.Encoding.UTF8.GetBytes(json);
+                        context.Response.ContentType = "application/json";
+                        context.Response.OutputStream.Write(body, 0, body.Length);
+                        context.Response.Close();
+                    }
+                }
+                catch (Exception e) when (e is HttpListenerException || e is ObjectDisposedException) { }
+            }) { IsBackground = true }.Start();
+        }
+
+        public void Dispose() { listener.Close(); }
     }
 
     /// <summary>Runs examples/Host as a player would: typed commands on standard input, the log read back.</summary>

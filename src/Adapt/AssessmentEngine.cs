@@ -449,7 +449,8 @@ namespace Adapt
 
 					if (sResponse != null)
 					{
-						UpdateGameStateAsSynced(gameStates);
+						if (sResponse.success)
+							UpdateGameStateAsSynced(gameStates);
 						callback(sResponse.success);
 						yield break;
 					}

@@ -65,9 +65,9 @@ namespace Adapt.Utils
                 if (_communication_score_effect != "null")
                 {
                     communication_is_scored = true;
-                    // Any other value must parse as a float under the current culture, or
+                    // Any other value must parse as a float with a dot decimal point, or
                     // float.Parse throws.
-                    communication_score_effect = float.Parse(_communication_score_effect);
+                    communication_score_effect = float.Parse(_communication_score_effect, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 else
                 {
@@ -78,7 +78,7 @@ namespace Adapt.Utils
                 if (_gender_awareness_score_effect != "null")
                 {
                     gender_awareness_is_scored = true;
-                    gender_awareness_score_effect = float.Parse(_gender_awareness_score_effect);
+                    gender_awareness_score_effect = float.Parse(_gender_awareness_score_effect, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 else
                 {
@@ -89,7 +89,7 @@ namespace Adapt.Utils
                 if (_culture_awareness_score_effect != "null")
                 {
                     culture_awareness_is_scored = true;
-                    culture_awareness_score_effect = float.Parse(_culture_awareness_score_effect);
+                    culture_awareness_score_effect = float.Parse(_culture_awareness_score_effect, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 else
                 {

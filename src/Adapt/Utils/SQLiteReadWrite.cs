@@ -244,7 +244,7 @@ namespace Adapt.Utils
                         if (obj.GetType().Equals(typeof(string)))
                         {
                             string val = (string)obj;
-                            output += "\"" + col + "\":\"" + val.Replace("\"", "\\\"").Replace("\n", "\\n") + "\"";
+                            output += "\"" + col + "\":\"" + val.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\n", "\\n").Replace("\r", "\\r").Replace("\t", "\\t") + "\"";
                         }
                         else
                         {

@@ -29,7 +29,7 @@ namespace Adapt.Utils
         public class PlayerDecision
         {
             public int playerId;
-            public int nodeId;
+            public string nodeId;
             public int optionTakenIndex;
         }
 
@@ -63,9 +63,10 @@ namespace Adapt.Utils
             //convert the body to a JSON representation
             PlayerDecision playerDecision = new PlayerDecision();
             playerDecision.playerId = 0;
+            playerDecision.nodeId = node.id;
             playerDecision.optionTakenIndex = optionTakenIndex;
             // JsonUtility writes the public fields of the [Serializable] class, e.g.
-            // {"playerId":0,"nodeId":0,"optionTakenIndex":2}.
+            // {"playerId":0,"nodeId":"Greeting","optionTakenIndex":2}.
             string bodyJson = JsonUtility.ToJson(playerDecision);
 
             // Supplying a body makes WWW send a POST.
