@@ -66,7 +66,7 @@ public class GAPCameraController : MonoBehaviour
     /// Limits are world x values for left then right. Calls while panning is already on are ignored
     /// and the old limits kept.
     /// </summary>
-    public virtual void StartSwipePan(float b1, float b2)
+    public virtual void StartSwipePan(float leftLimit, float rightLimit)
     {
         if (_swipePanActive == true)
         {
@@ -74,8 +74,8 @@ public class GAPCameraController : MonoBehaviour
         }
 
         _swipePanActive = true;
-        _swipeLeftLimit = b1;
-        _swipeRightLimit = b2;
+        _swipeLeftLimit = leftLimit;
+        _swipeRightLimit = rightLimit;
 
         _camPos = new Vector2(_gameCamera.transform.position.x, _gameCamera.transform.position.y);
     }

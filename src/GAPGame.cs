@@ -626,14 +626,14 @@ public class GAPGame : MonoBehaviour
 
     public void SpriteFlip(string sprite)
     {
-        GAPSprite spite;
-        if(!GAPLevel.ActiveLevel.TryGetSprite(sprite, out spite))
+        GAPSprite s;
+        if(!GAPLevel.ActiveLevel.TryGetSprite(sprite, out s))
         {
             Debug.LogError("Sprite not found: " + sprite);
             return;
         }
 
-        spite.Flip();
+        s.Flip();
     }
 
     /* Props */

@@ -138,8 +138,8 @@ public class GAPSave  {
             return;
         }
         
-        GAPSave saveCommand = new GAPSave();
-        saveCommand.scene = levels[0].LevelName;
+        GAPSave save = new GAPSave();
+        save.scene = levels[0].LevelName;
         
         // A null id is replaced by placeholder text so the save is still written.
         if (playerId == null) {
@@ -147,15 +147,15 @@ public class GAPSave  {
             playerId = "PlayerId in GAPSession was null";
         }
         
-        saveCommand.playerId = playerId;
+        save.playerId = playerId;
         
         // Convert boolvariables to List.
         foreach( var item in boolVariables) {
-            saveCommand.bool_names.Add( item.Key );
-            saveCommand.bool_values.Add( item.Value );
+            save.bool_names.Add( item.Key );
+            save.bool_values.Add( item.Value );
         }
         
-        WriteSave(CurrentSaveLocation, saveCommand);
+        WriteSave(CurrentSaveLocation, save);
     }
     
     

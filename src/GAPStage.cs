@@ -136,12 +136,12 @@ public class GAPStage : MonoBehaviour
     public float GetUserFloat(string actorName, string variableName, float defaultReturn = 0)
     {
         float ret = defaultReturn;
-        float defaultValueName;
-        if (TryGetOverride(actorName, variableName, out defaultValueName))
+        float storedValue;
+        if (TryGetOverride(actorName, variableName, out storedValue))
         {
             // A stored override takes priority over defaultReturn, even when the stored value is
             // 0.
-            ret = (float)defaultValueName;
+            ret = storedValue;
         }
         return ret;
     }    
@@ -286,7 +286,7 @@ public class GAPStage : MonoBehaviour
     }
 
     #region setting up actors (make, sprite swap, alpha, scale, color, etc)
-    public void SetDialogActor(string actorName, string trackObjectName, string DisplayName)
+    public void SetDialogActor(string actorName, string trackObjectName, string displayName)
     {
         if (actorName == null)
         {
@@ -299,7 +299,7 @@ public class GAPStage : MonoBehaviour
         {
             return;
         }
-        GAPDialogue.Instance.SetCharacter(c, trackObjectName, DisplayName);
+        GAPDialogue.Instance.SetCharacter(c, trackObjectName, displayName);
     }
 
     private GAPStageArea GetStageArea(string stageAreaName)
@@ -382,20 +382,20 @@ public class GAPStage : MonoBehaviour
 
         // change the color alpha of all the items in the stage to change focus, and show our newly focussed one with an outline
         foreach (KeyValuePair<string, GAPStageArea> item in _stageAreas) {
-            foreach (KeyValuePair<string, GAPActor> item2 in item.Value.Actors) {
-                GAPActor actor = item2.Value;
+            foreach (KeyValuePair<string, GAPActor> actorEntry in item.Value.Actors) {
+                GAPActor actor = actorEntry.Value;
                 Color baseColor = Color.white;
 
                 // things are different when outside a dialogue situation - 
                 // well because we only want the focus from spot lighting and not the stuff where pics are darkened / lightened, keeping it consistent across all layers
                 Color alphaColor;
-                if (TryGetOverride(item2.Key, "Color", out alphaColor))
+                if (TryGetOverride(actorEntry.Key, "Color", out alphaColor))
                 {
                     baseColor = alphaColor;
                 }
 
                 float intensity = OutOfFocusIntensity;
-                if (IsInSpotlight(item2.Key)) {
+                if (IsInSpotlight(actorEntry.Key)) {
                     intensity = InFocusIntensity;
                     actor.FadeOutline(1.0f, OutlineChangeTime);
                 } else {
@@ -448,9 +448,9 @@ public class GAPStage : MonoBehaviour
         actor.SetSprite(spriteToUse);
         // An outline sprite is optional and is looked up under the portrait name plus "_outline";
         // if none is found, the previous outline stays.
-        Sprite OutlineToUse = actor.CharacterInfo.GetOutline(portraitName + "_outline");
-        if (OutlineToUse != null) {
-            actor.SetOutlineSprite(OutlineToUse);
+        Sprite outlineToUse = actor.CharacterInfo.GetOutline(portraitName + "_outline");
+        if (outlineToUse != null) {
+            actor.SetOutlineSprite(outlineToUse);
         }
     }
 

@@ -24,7 +24,7 @@ namespace Adapt.Utils
             // Every other method here goes through sqlDB, so Setup must run first.
             sqlDB = new SqliteDatabase("AssessmentEngine.db");
             string create_script = (Resources.Load("sql_query_templates/create_tables") as TextAsset).text;
-            sqlDB.ExecuteScript(create_script); ;
+            sqlDB.ExecuteScript(create_script);
         }
 
         /// <summary>
@@ -38,8 +38,8 @@ namespace Adapt.Utils
 
         public static void DropTables()
         {
-            string create_script = (Resources.Load("sql_query_templates/drop_tables") as TextAsset).text;
-            sqlDB.ExecuteScript(create_script); 
+            string drop_script = (Resources.Load("sql_query_templates/drop_tables") as TextAsset).text;
+            sqlDB.ExecuteScript(drop_script); 
         }
 
         public static void UpdateLastSynced()
