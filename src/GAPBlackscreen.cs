@@ -37,7 +37,6 @@ public class GAPBlackscreen : MonoBehaviour
         {
             gameObject.SetActive(true);
         }
-        float startAlpha = BlackscreenCanvasGroup.alpha;
         float t = 0;
         while (t < duration)
         {
@@ -56,7 +55,6 @@ public class GAPBlackscreen : MonoBehaviour
     /// </summary>
     public IEnumerator DoHide(float duration)
     {
-        float startAlpha = BlackscreenCanvasGroup.alpha;
         float t = 0;
         while (t < duration)
         {

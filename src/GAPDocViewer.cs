@@ -45,7 +45,6 @@ public class GAPDocViewer: MonoBehaviour
 
         _state = DocState.FadeIn;
 
-        float startAlpha = CanvasGroup.alpha;
         float t = 0f;
         // Alpha rises linearly from 0 over FadeDuration seconds, whatever the current alpha is;
         // the last step is then forced to exactly 1.
@@ -95,7 +94,6 @@ public class GAPDocViewer: MonoBehaviour
 
         _state = DocState.FadeOut;
 
-        float startAlpha = CanvasGroup.alpha;
         float t = 0f;
         while (t < FadeDuration)
         {

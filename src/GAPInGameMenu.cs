@@ -118,7 +118,7 @@ public class GAPInGameMenu : MonoBehaviour
 		    return;
 	    }
         SettingsButtonSound.Play();
-        base.StartCoroutine(DoResume());
+        StartCoroutine(DoResume());
     }
 
     /// <summary>

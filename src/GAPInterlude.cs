@@ -33,7 +33,7 @@ public class GAPInterlude : MonoBehaviour, Fungus.IDialogInputListener
     List<TextMeshProUGUI> cachedTexts = new List<TextMeshProUGUI>();
     float delaySoFar;
 
-	List<UnityEngine.GameObject> optionGroups = new List<GameObject>();
+	List<GameObject> optionGroups = new List<GameObject>();
 
 	private InterludeState state;
 	public CanvasGroup TwineCanvasGroup;

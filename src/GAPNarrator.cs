@@ -146,7 +146,7 @@ public class GAPNarrator : MonoBehaviour
         _fadeWhenDone = fadeWhenDone;
 
         // This clip is always null.
-        var soundEffectClip = null as AudioClip;
+        AudioClip soundEffectClip = null;
         if (voiceOverClip != null)
         {
             WriterAudio.OnVoiceover(voiceOverClip);

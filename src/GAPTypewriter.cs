@@ -112,7 +112,7 @@ public class GAPTypewriter : MonoBehaviour
 
     public IEnumerator DoText(string text)
     {
-        var GO = (GameObject)Instantiate(TextTemplate, Vector3.zero, Quaternion.identity, TypewriterContainer.transform);
+        var GO = Instantiate(TextTemplate, Vector3.zero, Quaternion.identity, TypewriterContainer.transform);
         GO.SetActive(true);
         // One frame is waited so layout is in place before the writer starts typing.
         yield return null;
@@ -129,7 +129,7 @@ public class GAPTypewriter : MonoBehaviour
 
     public IEnumerator DoAwaitInput(string text)
     {
-        var GO = (GameObject)Instantiate(OptionTemplate, Vector3.zero, Quaternion.identity, TypewriterContainer.transform);
+        var GO = Instantiate(OptionTemplate, Vector3.zero, Quaternion.identity, TypewriterContainer.transform);
         var button = GO.GetComponent<Button>();
         var canvasGroup = GO.GetComponent<CanvasGroup>();
 
@@ -191,7 +191,7 @@ public class GAPTypewriter : MonoBehaviour
 
         if(currentOptionGroup == null)
         {
-            currentOptionGroup = (GameObject)Instantiate(OptionGroupTemplate, Vector3.zero, Quaternion.identity, TypewriterContainer.transform);
+            currentOptionGroup = Instantiate(OptionGroupTemplate, Vector3.zero, Quaternion.identity, TypewriterContainer.transform);
             optionGroups.Add(currentOptionGroup);
             currentOptionGroup.SetActive(true);
         }
@@ -202,14 +202,14 @@ public class GAPTypewriter : MonoBehaviour
         // A dash separator goes before every option but the first in a group.
         if(currentOptionIndex > 0)
         {
-            var dashGO = (GameObject)Instantiate(DashTemplate, Vector3.zero, Quaternion.identity, currentOptionGroup.transform);
+            var dashGO = Instantiate(DashTemplate, Vector3.zero, Quaternion.identity, currentOptionGroup.transform);
             dashCanvasGroup = dashGO.GetComponent<CanvasGroup>();
             dashCanvasGroup.alpha = 0;
             
             dashGO.SetActive(true);
         }
 
-        var GO = (GameObject)Instantiate(OptionTemplate, Vector3.zero, Quaternion.identity, currentOptionGroup.transform);
+        var GO = Instantiate(OptionTemplate, Vector3.zero, Quaternion.identity, currentOptionGroup.transform);
         var button = GO.GetComponent<Button>();
         cachedButtons.Add(button);
 

@@ -185,7 +185,7 @@ namespace Adapt
 			SQLiteReadWrite.WriteEvent(e);
 		}
 
-		public void LogEvent(Adapt.Events.ChoiceMade e)
+		public void LogEvent(ChoiceMade e)
 		{
 			SQLiteReadWrite.WriteEvent(e);
 		}
