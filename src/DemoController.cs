@@ -186,7 +186,7 @@ public class DemoController : MonoBehaviour
         }
         else
         {
-            Debug.LogError("StoryData.json doesn't exist!");
+            Debug.LogError(storyDataFileName + " doesn't exist!");
         }
 
         //load choice options data

@@ -167,7 +167,7 @@ public class GAPEventLogger : MonoBehaviour
         // the current state was asked for.
         if (GAPSave.CurrentSaveExists() && _syncCurrentSave)
         {
-            save = GAPSave.ReadSave("/currentSave.json");
+            save = GAPSave.ReadSave(GAPSave.CurrentSaveLocation);
             AssessmentEngine.SaveGameState(save.playerId, GAPSave.GetJSONString(save), onSaveSyncComplete);
         }
         else

@@ -104,7 +104,7 @@ public class GAPMainMenu : MonoBehaviour
 		{
 			if(!ResumeButton.activeInHierarchy){ ResumeButton.SetActive(true); buttonCount++; }
         
-			GAPSave save = GAPSave.ReadSave("/currentSave.json");
+			GAPSave save = GAPSave.ReadSave(GAPSave.CurrentSaveLocation);
 			if (save != null) 
 			{ 
 				PlayerIdText.text = "\"" + save.playerId + "\"";
@@ -351,7 +351,7 @@ public class GAPMainMenu : MonoBehaviour
 
         // The save is written and GameStart is logged while the state is still menu; GameStart
         // refuses any other state.
-        GAPSave.WriteSave("/currentSave.json", save);
+        GAPSave.WriteSave(GAPSave.CurrentSaveLocation, save);
 
         session.SetPlayerId(save.playerId);
         GAPEventLogger.Instance.GameStart(save.playerId);
@@ -402,7 +402,7 @@ public class GAPMainMenu : MonoBehaviour
 	{
 		// Parsed before success is checked, so the result may be unusable when the fetch failed.
 		GAPSave save = GAPSave.LoadJSONString(jsonSave);
-		if (success && GAPSave.WriteSave("/currentSave.json", save) && GAPSave.CurrentSaveExists())
+		if (success && GAPSave.WriteSave(GAPSave.CurrentSaveLocation, save) && GAPSave.CurrentSaveExists())
 		{
 			if (save.playerId == null) { Debug.LogWarning("save.playerId was null"); }
 
@@ -433,7 +433,7 @@ public class GAPMainMenu : MonoBehaviour
 		GAPSave save = null;
 		if (GAPSave.CurrentSaveExists())
 		{
-			save = GAPSave.ReadSave("/currentSave.json");
+			save = GAPSave.ReadSave(GAPSave.CurrentSaveLocation);
 		}
 		else
 		{
@@ -476,7 +476,7 @@ public class GAPMainMenu : MonoBehaviour
 		GAPSave save = null;
 		if (GAPSave.CurrentSaveExists())
 		{
-			save = GAPSave.ReadSave("/currentSave.json");
+			save = GAPSave.ReadSave(GAPSave.CurrentSaveLocation);
 		}
 		else
 		{
